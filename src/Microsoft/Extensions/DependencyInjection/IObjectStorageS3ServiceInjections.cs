@@ -7,14 +7,14 @@ namespace Microsoft.Extensions.DependencyInjection;
 
 public static class IObjectStorageS3ServiceInjections
 {
-    public static void AddCyvatraObjectStorageS3Service([NotNull] this IServiceCollection serviceCollection, [NotNull] Action<ObjectStorageS3ServiceCredentials> ctor)
+    public static void AddCyvatraObjectStorageS3Service([NotNull] IServiceCollection serviceCollection, [NotNull] Action<ObjectStorageS3ServiceCredentials> ctor)
     {
         var parameters = new ObjectStorageS3ServiceCredentials();
         ctor(parameters);
         serviceCollection.AddCyvatraObjectStorageS3Service(parameters);
     }
 
-    public static void AddCyvatraObjectStorageS3Service([NotNull] this IServiceCollection serviceCollection, IObjectStorageS3ServiceCredentials parameters)
+    public static void AddCyvatraObjectStorageS3Service([NotNull] IServiceCollection serviceCollection, IObjectStorageS3ServiceCredentials parameters)
     {
         serviceCollection.AddTransient<IObjectStorageS3ServiceCredentials>(_ => parameters);
         serviceCollection.AddTransient<IObjectStorageS3Service, ObjectStorageS3Service>();

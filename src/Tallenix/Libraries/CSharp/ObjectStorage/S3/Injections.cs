@@ -1,8 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Tallenix.Libraries.CSharp.ObjectStorage.S3.Abstractions;
-using Tallenix.Libraries.CSharp.ObjectStorage.S3.Abstractions.Models;
-using Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations;
+using Tallenix.Libraries.CSharp.ObjectStorage.S3.Services;
+using Tallenix.Libraries.CSharp.ObjectStorage.S3.Services.Abstractions;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Tallenix.Libraries.CSharp.ObjectStorage.S3;
