@@ -32,7 +32,7 @@ public static class ObjectStorageS3ServiceExtensions
 	}
 
 	public static Task<byte[]> GetAsync(
-		this IObjectStorageS3Service service,
+		IObjectStorageS3Service service,
 		string rawBucket,
 		string fileName)
 	{
@@ -43,7 +43,7 @@ public static class ObjectStorageS3ServiceExtensions
 	}
 
 	public static Task<T> GetAsync<T>(
-		this IObjectStorageS3Service service,
+		IObjectStorageS3Service service,
 		string rawBucket,
 		string fileName) where T : class
 	{

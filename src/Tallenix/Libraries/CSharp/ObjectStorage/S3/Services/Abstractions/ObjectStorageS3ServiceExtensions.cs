@@ -8,7 +8,7 @@ public static class ObjectStorageS3ServiceExtensions
     /// Packs the loose arguments into UploadParameters for the service call.
     /// </summary>
     public static async Task<FileUploadResult> UploadAsync<T>(
-        this IObjectStorageS3Service service,
+        IObjectStorageS3Service service,
         T @object,
         ObjectStorageS3BucketName bucket,
         string filename,
