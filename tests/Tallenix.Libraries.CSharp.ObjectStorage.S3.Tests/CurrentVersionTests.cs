@@ -96,6 +96,12 @@ public class CurrentVersionTests
         Assert.InRange(urlExpiry - 300, start, end);
         using var http = new HttpClient();
         Assert.Equal(content, await http.GetByteArrayAsync(result.Url));
+
+        // Without a UrlLifetime the link lasts one hour.
+        FileUploadResult hour = await service.UploadAsync(content, new UploadParameters { Bucket = bucket, FileName = "b.txt", GenerateUrl = true });
+        Assert.True(hour.IsSuccess);
+        Assert.InRange(long.Parse(Regex.Match(hour.Url, @"[?&]Expires=(\d+)").Groups[1].Value) - 3600, start, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1);
+        Assert.Equal(content, await http.GetByteArrayAsync(hour.Url));
         Assert.Empty(_reporter.Reports);
     }
 

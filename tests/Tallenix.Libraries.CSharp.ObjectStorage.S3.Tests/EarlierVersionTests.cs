@@ -80,6 +80,9 @@ public class EarlierVersionTests
         Assert.InRange(long.Parse(metadata.Metadata["Expiration-Date"]) - 3600, start, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
         using var http = new HttpClient();
         Assert.Equal("{\"Title\":\"n\",\"Count\":2}", await http.GetStringAsync(json.Url));
+        FileUploadResult hour = await service.UploadAsync(new Note("h", 1), bucket, "hour.json", generateUrl: true);
+        Assert.True(hour.IsSuccess);
+        Assert.Equal("{\"Title\":\"h\",\"Count\":1}", await http.GetStringAsync(hour.Url));
 
         FileUploadResult file = await service.UploadAsync(new FileUploadParameters(Encoding.UTF8.GetBytes("content"), new UploadParameters { Bucket = bucket }));
         Assert.True(Guid.TryParse(file.FileName, out _));

@@ -174,10 +174,7 @@ internal class ObjectStorageS3Service : IObjectStorageS3Service
 		{
 			request.Protocol = Protocol.HTTPS;
 		}
-		if (expires.HasValue)
-		{
-			request.Expires = DateTime.UtcNow.Add(expires.Value);
-		}
+		request.Expires = DateTime.UtcNow.Add(expires ?? TimeSpan.FromHours(1));
 		return client.GetPreSignedURL(request);
 	}
 

@@ -318,11 +318,8 @@ namespace Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations
                 request.Protocol = Protocol.HTTPS;
             }
 
-            // Without a lifetime the expiry is left to the SDK's default.
-            if (expires is not null)
-            {
-                request.Expires = DateTime.UtcNow.Add(expires.Value);
-            }
+            // The SDK signs no link without an expiry, so a missing lifetime means one hour.
+            request.Expires = DateTime.UtcNow.Add(expires ?? TimeSpan.FromHours(1));
             
             string url = client.GetPreSignedURL(request);
             
