@@ -16,9 +16,7 @@ public static class ObjectStorageS3ServiceExtensions
 		// are never seen by resolved services.
 		ctor(parameters);
 
-		// The cast picks the interface overload; without it this call would not reach the
-		// registration overload.
-		serviceCollection.AddCyvatraObjectStorageS3Service((IObjectStorageS3ServiceCredentials)parameters);
+		serviceCollection.AddCyvatraObjectStorageS3Service(parameters);
 	}
 
 	public static void AddCyvatraObjectStorageS3Service(

@@ -17,7 +17,7 @@ public static class Injections
         // The callback fills the settings before registration, so later changes made through the
         // callback are not seen.
         ctor(parameters);
-        serviceCollection.AddCyvatraObjectStorageS3((IObjectStorageS3ServiceCredentials)parameters);
+        serviceCollection.AddCyvatraObjectStorageS3(parameters);
     }
     public static void AddCyvatraObjectStorageS3(
         [NotNull] this IServiceCollection serviceCollection,
