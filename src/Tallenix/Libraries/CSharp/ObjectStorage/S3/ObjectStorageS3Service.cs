@@ -231,7 +231,7 @@ internal class ObjectStorageS3Service : IObjectStorageS3Service
 				BucketName = bucket.Value,
 				Key = fileName
 			};
-			var response = await client.DeleteObjectAsync(request);
+			await client.DeleteObjectAsync(request);
 			return true;
 		}
 		catch (Exception exception)

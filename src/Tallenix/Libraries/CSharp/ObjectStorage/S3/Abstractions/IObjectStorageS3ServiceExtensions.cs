@@ -27,8 +27,7 @@ public static class IObjectStorageS3ServiceExtensions
             UrlLifetime = urlExpirationDate
         };
         // No directory is set, so the object lands at the bucket root under the given name.
-        FileUploadResult result = await service.UploadAsync< T >(@object, parameters);
-        return result;
+        return await service.UploadAsync<T>(@object, parameters);
     }
 
     public static Task<byte[]> GetAsync(this IObjectStorageS3Service service, string rawBucket, string fileName)

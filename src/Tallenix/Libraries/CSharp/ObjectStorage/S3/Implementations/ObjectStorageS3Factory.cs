@@ -47,12 +47,10 @@ internal sealed class ObjectStorageS3Factory :
     /// </summary>
     IObjectStorageS3Service IObjectStorageS3Factory.Create(string name)
     {
-        IObjectStorageS3Service service = _services
+        return _services
             .GetOrAdd(
                 name,
                 Create);
-
-        return service;
     }
 
     #endregion
@@ -66,12 +64,10 @@ internal sealed class ObjectStorageS3Factory :
 
         ILogger<ObjectStorageS3Service> logger = _factory.CreateLogger<ObjectStorageS3Service>();
 
-        var service = new ObjectStorageS3Service(
+        return new ObjectStorageS3Service(
             options,
             logger,
             _reporter);
-
-        return service;
     }
 
     void IDisposable.Dispose()

@@ -29,7 +29,7 @@ namespace Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations
             _logger = logger;
             _reporter = reporter;
             _client = CreateClient(_options);
-            _encoding = System.Text.Encoding.UTF8;
+            _encoding = Encoding.UTF8;
             // Holds itself as the interface so explicit interface members can call each other.
             self = this;
         }
@@ -91,22 +91,17 @@ namespace Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations
             // instead of returning Fail.
             if(@object is null) throw new ArgumentNullException(nameof(@object));
 
-            settings ??= new JsonSerializerSettings
-            {
-
-            };
+            settings ??= new JsonSerializerSettings();
             string asString = JsonConvert.SerializeObject(@object, settings);
 
             // Stored as UTF-8 text, matching the decoding in GetAsync<T>.
             byte[] bytes = _encoding.GetBytes(asString);
 
-            FileUploadResult result = await self.UploadAsync(bytes, parameters);
-            return result;
+            return await self.UploadAsync(bytes, parameters);
         }
         async Task<FileUploadResult> IObjectStorageS3Service.UploadAsync(FileUploadParameters parameters)
         {
-            FileUploadResult result = await self.UploadAsync(parameters.Content, parameters);
-            return result;
+            return await self.UploadAsync(parameters.Content, parameters);
         }
 
         #endregion
@@ -131,8 +126,7 @@ namespace Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations
                 {
                     // The whole object is buffered in memory before returning.
                     responseStream.CopyTo(memoryStream);
-                    byte[] bytes = memoryStream.ToArray();
-                    return bytes;
+                    return memoryStream.ToArray();
                 }
             }
             catch(Exception exception)
@@ -150,8 +144,7 @@ namespace Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations
         {
             byte[] bytes = await self.GetAsync(bucket, fileName);
             string asString = _encoding.GetString(bytes);
-            var result = JsonConvert.DeserializeObject<T>(asString);
-            return result;
+            return JsonConvert.DeserializeObject<T>(asString);
         }
 
         /// <summary>
@@ -195,7 +188,7 @@ namespace Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations
                     Key = fileName
                 };
 
-                DeleteObjectResponse response = await _client.DeleteObjectAsync(request);
+                await _client.DeleteObjectAsync(request);
                 return true;
             }
             catch(Exception exception)
@@ -248,7 +241,7 @@ namespace Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations
                 BucketName = bucketName.Value
             };
 
-            PutBucketResponse response = await client.PutBucketAsync(request);
+            await client.PutBucketAsync(request);
         }
 
         /// <summary>
@@ -321,9 +314,7 @@ namespace Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations
             // The SDK signs no link without an expiry, so a missing lifetime means one hour.
             request.Expires = DateTime.UtcNow.Add(expires ?? TimeSpan.FromHours(1));
             
-            string url = client.GetPreSignedURL(request);
-            
-            return url;
+            return client.GetPreSignedURL(request);
         }
 
         private static AmazonS3Client CreateClient(IObjectStorageS3ServiceOptions options)
@@ -334,8 +325,7 @@ namespace Tallenix.Libraries.CSharp.ObjectStorage.S3.Implementations
                 UseHttp = !options.Ssl,
                 ForcePathStyle = true
             };
-            var client = new AmazonS3Client(options.AccessKey, options.SecretKey, config);
-            return client;
+            return new AmazonS3Client(options.AccessKey, options.SecretKey, config);
         }
 
         private readonly IObjectStorageS3ServiceOptions _options;

@@ -26,7 +26,6 @@ public struct FileUploadResult
 
     public static FileUploadResult Success(ObjectStorageS3BucketName bucket, string fileName)
     {
-        var result = new FileUploadResult(isSuccess: true, bucket, fileName);
-        return result;
+        return new FileUploadResult(isSuccess: true, bucket, fileName);
     }
 }
