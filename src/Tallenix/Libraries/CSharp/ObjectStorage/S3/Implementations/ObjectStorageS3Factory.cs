@@ -22,12 +22,12 @@ internal sealed class ObjectStorageS3Factory :
     #region constructor
 
     public ObjectStorageS3Factory(
-        ILoggerFactory factory,
+        ILoggerFactory loggerFactory,
         IBugReporter reporter,
         IOptionsMonitor<ObjectStorageS3ServiceOptions> monitor)
     {
         _monitor = monitor;
-        _factory = factory;
+        _loggerFactory = loggerFactory;
         _reporter = reporter;
 
         _services = new ConcurrentDictionary<string, IObjectStorageS3Service>();
@@ -62,7 +62,7 @@ internal sealed class ObjectStorageS3Factory :
         // a cached service.
         ObjectStorageS3ServiceOptions options = _monitor.Get(name);
 
-        ILogger<ObjectStorageS3Service> logger = _factory.CreateLogger<ObjectStorageS3Service>();
+        ILogger<ObjectStorageS3Service> logger = _loggerFactory.CreateLogger<ObjectStorageS3Service>();
 
         return new ObjectStorageS3Service(
             options,
@@ -102,7 +102,7 @@ internal sealed class ObjectStorageS3Factory :
     #endregion
 
     private readonly IOptionsMonitor<ObjectStorageS3ServiceOptions> _monitor;
-    private readonly ILoggerFactory _factory;
+    private readonly ILoggerFactory _loggerFactory;
     private readonly IBugReporter _reporter;
     private readonly ConcurrentDictionary<string, IObjectStorageS3Service> _services;
 
