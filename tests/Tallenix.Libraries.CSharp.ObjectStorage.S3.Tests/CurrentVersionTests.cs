@@ -22,6 +22,8 @@ public class CurrentVersionTests
     private ServiceProvider Provider(string? defaultBucket = null) =>
         StandIn.Provider(_reporter, services => services.AddTallenixObjectStorageS3(options => Configure(options, defaultBucket)));
 
+    private static long UrlExpiry(string url) => long.Parse(Regex.Match(url, @"[?&]Expires=(\d+)").Groups[1].Value);
+
     public record Note(string Title, int Count);
 
     [Fact]
@@ -92,7 +94,7 @@ public class CurrentVersionTests
         Assert.InRange(expiry - 86400, start, end);
 
         Assert.StartsWith(StandIn.Host + "/" + bucket.Value + "/docs/2026/a.txt?", result.Url);
-        long urlExpiry = long.Parse(Regex.Match(result.Url, @"[?&]Expires=(\d+)").Groups[1].Value);
+        long urlExpiry = UrlExpiry(result.Url);
         Assert.InRange(urlExpiry - 300, start, end);
         using var http = new HttpClient();
         Assert.Equal(content, await http.GetByteArrayAsync(result.Url));
@@ -100,7 +102,7 @@ public class CurrentVersionTests
         // Without a UrlLifetime the link lasts one hour.
         FileUploadResult hour = await service.UploadAsync(content, new UploadParameters { Bucket = bucket, FileName = "b.txt", GenerateUrl = true });
         Assert.True(hour.IsSuccess);
-        Assert.InRange(long.Parse(Regex.Match(hour.Url, @"[?&]Expires=(\d+)").Groups[1].Value) - 3600, start, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1);
+        Assert.InRange(UrlExpiry(hour.Url) - 3600, start, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1);
         Assert.Equal(content, await http.GetByteArrayAsync(hour.Url));
         Assert.Empty(_reporter.Reports);
     }
